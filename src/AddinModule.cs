@@ -172,9 +172,9 @@ namespace RunAnyRule
     private void adxRibbonButtonRun_OnClick(object sender, AddinExpress.MSO.IRibbonControl control, bool pressed)
     {
       this.adxRibbonButtonRun.Pressed = true;
-      this.adxRibbonButtonRun.Enabled = false;
       System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
       this.RefreshRules(false);
+      this.adxRibbonButtonRun.Enabled = false;
       this.ExecuteRules(true);
       System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
       this.adxRibbonButtonRun.Enabled = true;
@@ -201,9 +201,8 @@ namespace RunAnyRule
         if (!s.StartsWith("True")) continue;
         string[] sa = s.Split('\a');
         string sRuleName = string.Empty;
-        // Requires at least four fields, yet sa[4] is read further on, so an entry with exactly
-        // four fields reaches that read with no fifth field.
-        if (sa.Length > 3)
+        // Requires all five fields, as sa[4] is read further on.
+        if (sa.Length > 4)
         {
           try
           {
