@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Win32;
 using Xunit;
@@ -19,7 +21,7 @@ namespace RunAnyRule.Tests
 
     public AddinTests()
     {
-      System.IO.File.WriteAllLines(this.mailbox, new[] { "Mailbox/Inbox/Projects/2026", "Team/Inbox/Orders", "Archive.pst/Old", "rule News", "rule Boss" });
+      System.IO.File.WriteAllLines(this.mailbox, new[] { "Mailbox/Inbox/Projects/2026", "Mailbox/Notes", "Team/Inbox/Orders", "Archive.pst/Old", "rule News", "rule Boss" });
       Program.Main(new[] { "/register", AddinDll });
       Rule.Executed.Clear();
     }
@@ -69,6 +71,42 @@ namespace RunAnyRule.Tests
         if (button != null) return button;
       }
       return null;
+    }
+
+    /// <summary>
+    /// A step of Drive: it acts on the newest visible form once that is a T.
+    /// </summary>
+    internal static Func<System.Action> On<T>(System.Action<T> step) where T : Form
+    {
+      return () =>
+      {
+        T form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible) as T;
+        return form == null ? null : (System.Action)(() => step(form));
+      };
+    }
+
+    /// <summary>
+    /// Drives modal dialogs: each step waits on a timer of its own, and starts the next step's timer
+    /// before it acts, since a step that opens a dialog returns only when that dialog closes.
+    /// </summary>
+    internal static void Drive(params Func<System.Action>[] steps)
+    {
+      if (steps.Length == 0) return;
+      Timer timer = new Timer() { Interval = 50 };
+      timer.Tick += (sender, e) =>
+      {
+        System.Action act = steps[0]();
+        if (act == null) return;
+        timer.Dispose();
+        AddinTests.Drive(steps.Skip(1).ToArray());
+        act();
+      };
+      timer.Start();
+    }
+
+    private static string[] Texts(TreeNodeCollection nodes)
+    {
+      return nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
     }
 
     [Fact]
@@ -140,6 +178,98 @@ namespace RunAnyRule.Tests
       tick();
       tick();
       Assert.Equal(2, Rule.Executed.Count);
+    }
+
+    [Fact]
+    public void TheLauncherSavesWhatRunThenExecutesAndCancelStoresNothing()
+    {
+      AddinModule module = this.Start();
+      Assert.False(module.adxRibbonButtonRun.Enabled);
+      AddinTests.Drive(
+        AddinTests.On<Form1>(f1 =>
+        {
+          f1.dataGridView1.Rows[1].Cells[0].Value = true;
+          f1.dataGridView1.Rows[1].Cells[4].Value = "Unread Messages";
+          typeof(DataGridView).GetMethod("OnCellClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(f1.dataGridView1, new object[] { new DataGridViewCellEventArgs(2, 1) });
+        }),
+        AddinTests.On<Form3>(f3 => f3.buttonFolders.PerformClick()),
+        AddinTests.On<Form4>(f4 =>
+        {
+          f4.treeView1.Nodes[0].Nodes[0].Expand();
+          f4.treeView1.Nodes[0].Nodes[0].Nodes[0].Checked = true;
+          f4.treeView1.Nodes[0].Nodes[1].Checked = true;
+          f4.DialogResult = DialogResult.OK;
+        }),
+        AddinTests.On<Form3>(f3 => f3.buttonOK.PerformClick()),
+        AddinTests.On<Form1>(f1 => f1.buttonOK.PerformClick()));
+      this.Click("Manage rules to run");
+      Assert.True(module.adxRibbonButtonRun.Enabled);
+      this.Click("Run");
+      Assert.Equal(new[] {
+        @"Rule 'Boss' executed on \\Mailbox\Inbox\Projects (olRuleExecuteOnlyUnreadMessages)",
+        @"Rule 'Boss' executed on \\Mailbox\Drafts (olRuleExecuteOnlyUnreadMessages)" }, Rule.Executed);
+
+      object saved = Form1.ReadRegValue("Rules", null);
+      object[] shown = null;
+      System.Action<System.Action<Form1>> open = step =>
+      {
+        AddinTests.Drive(AddinTests.On<Form1>(f1 =>
+        {
+          shown = f1.dataGridView1.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>().Select(c => c.Value)).ToArray();
+          step(f1);
+        }));
+        this.Click("Manage rules to run");
+      };
+      object[] stored = new object[] { false, "News", "", "", "All Messages", true, "Boss", @"\\Mailbox\Inbox\Projects; \\Mailbox\Drafts", "Mailbox/Inbox/Projects,Mailbox Mailbox/Drafts,Mailbox", "Unread Messages" };
+      open(f1 =>
+      {
+        f1.dataGridView1.Rows[1].Cells[0].Value = false;
+        f1.buttonCancel.PerformClick();
+      });
+      Assert.Equal(stored, shown);
+      Assert.Equal(saved, Form1.ReadRegValue("Rules", null));
+      open(f1 => f1.buttonCancel.PerformClick());
+      Assert.Equal(stored, shown);
+      Assert.True(module.adxRibbonButtonRun.Enabled);
+    }
+
+    [Fact]
+    public void TheFolderTreeShowsTheExchangeMailboxesDefaultFoldersAndTheListedFoldersChecked()
+    {
+      this.Start();
+      using (Form3 f3 = new Form3("News", "Mailbox/Inbox,Mailbox Mailbox/Inbox/Projects,Mailbox"))
+      using (Form4 f4 = new Form4(f3))
+      {
+        f4.Show();
+        TreeNodeCollection roots = f4.treeView1.Nodes;
+        Assert.Equal(new[] { "Mailbox", "Team" }, AddinTests.Texts(roots));
+        Assert.Equal(new[] { "Inbox", "Drafts", "Sent Items", "Deleted Items", "Junk Email", "Outbox" }, AddinTests.Texts(roots[0].Nodes));
+        Assert.Equal(new[] { true, false, false, false, false, false }, roots[0].Nodes.Cast<TreeNode>().Select(n => n.Checked));
+        roots[0].Nodes[0].Expand();
+        Assert.Equal(new[] { "Projects" }, AddinTests.Texts(roots[0].Nodes[0].Nodes));
+        Assert.True(roots[0].Nodes[0].Nodes[0].Checked);
+      }
+    }
+
+    [Fact]
+    public void TheFolderListTakesBackTheTreeAndKeepsTheFoldersNeverLoaded()
+    {
+      this.Start();
+      using (Form3 f3 = new Form3("News", "Mailbox/Inbox,Mailbox Mailbox/Inbox/Projects/2026,Mailbox"))
+      {
+        AddinTests.Drive(
+          AddinTests.On<Form3>(f => f.buttonFolders.PerformClick()),
+          AddinTests.On<Form4>(f4 =>
+          {
+            f4.treeView1.Nodes[0].Nodes[0].Checked = false;
+            f4.treeView1.Nodes[0].Nodes[1].Checked = true;
+            f4.DialogResult = DialogResult.OK;
+          }),
+          AddinTests.On<Form3>(f => f.buttonOK.PerformClick()));
+        Assert.Equal(DialogResult.OK, f3.ShowDialog());
+        Assert.Equal(@"\\Mailbox\Inbox\Projects\2026; \\Mailbox\Drafts", f3.FolderPaths);
+        Assert.Equal("Mailbox/Inbox/Projects/2026,Mailbox Mailbox/Drafts,Mailbox", f3.FolderIDs);
+      }
     }
   }
 }
