@@ -83,10 +83,11 @@ namespace RunAnyRule
         Microsoft.Office.Interop.Outlook.MAPIFolder fld = node.Tag as Microsoft.Office.Interop.Outlook.MAPIFolder;
         if (fld != null)
         {
-          int i = this.folderTokens.IndexOf(fld.EntryID + "," + fld.StoreID);
+          string sToken = fld.EntryID + "," + fld.StoreID;
+          int i = this.folderTokens.IndexOf(sToken);
           if (node.Checked && i < 0)
           {
-            this.folderTokens.Add(fld.EntryID + "," + fld.StoreID);
+            this.folderTokens.Add(sToken);
             this.listBoxFolders.Items.Add(fld.FolderPath);
           }
           else if (!node.Checked && i >= 0)
