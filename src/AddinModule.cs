@@ -75,10 +75,11 @@ namespace RunAnyRule
     private Form1 f = null;
     private Form2 f2 = null;
     internal System.Timers.Timer aTimer = null;
+    private System.Threading.SynchronizationContext uiContext = null;
 
     /// <summary>
-    /// Early returns leave f, aTimer and f2 null, so ExecuteRules, RefreshRules and the launcher
-    /// depend on startup getting past the namespace and store checks.
+    /// Early returns leave f, aTimer and f2 null, so ExecuteRules and RefreshRules depend on startup
+    /// getting past the namespace and store checks, and the launcher then does nothing.
     /// </summary>
     private void AddinModule_AddinStartupComplete(object sender, System.EventArgs e)
     {
@@ -103,6 +104,9 @@ namespace RunAnyRule
       // Re-reads the store's rules once here; later refreshes reuse this Rules collection.
       this.RefreshRules(true);
       aTimer = new System.Timers.Timer();
+      // Disposed with the module, so the timer stops when the add-in shuts down.
+      this.components.Add(aTimer);
+      this.uiContext = new System.Windows.Forms.WindowsFormsSynchronizationContext();
       aTimer.Elapsed += OnTimedEvent;
       double dbl = 0;
       try
@@ -151,11 +155,12 @@ namespace RunAnyRule
     }
 
     /// <summary>
-    /// Runs on a thread-pool thread from System.Timers.Timer, without a progress dialog.
+    /// Comes on a thread-pool thread from System.Timers.Timer; the run, without a progress dialog, is
+    /// posted to the thread that started the add-in, where Outlook's objects live, so runs don't overlap there.
     /// </summary>
     private void OnTimedEvent(Object source, System.Timers.ElapsedEventArgs e)
     {
-      ExecuteRules(false);
+      this.uiContext.Post(state => ExecuteRules(false), null);
     }
 
     /// <summary>
@@ -292,6 +297,7 @@ namespace RunAnyRule
             catch
             {
               string ffname = ff.Name;
+              if (blnShowProgress) System.Windows.Forms.MessageBox.Show("Rule '" + sMyRuleName + "' could not run on " + ffname + ".", "RunAnyRule");
             }
           }
         }
@@ -336,6 +342,7 @@ namespace RunAnyRule
     {
       // Modal; the checked count is recounted after it closes so the Run button follows edited
       // settings.
+      if (this.f == null) return;
       this.f.ShowDialog();
       this.RefreshRules(false);
     }

@@ -188,7 +188,8 @@ namespace RunAnyRule
     private void PopulateTreeView(Microsoft.Office.Interop.Outlook.MAPIFolder f, TreeNode parentNode)
     {
       if (f == null) return;
-      // Clears the placeholder and any earlier children, so every expand reloads from Outlook.
+      // Children loaded by an earlier expand stay, with the user's checks; only the placeholder is replaced.
+      if (parentNode.Nodes.Count > 0 && parentNode.Nodes[0].Tag != null) return;
       parentNode.Nodes.Clear();
 
       Microsoft.Office.Interop.Outlook.Folders childFolders = null;

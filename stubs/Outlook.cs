@@ -174,8 +174,12 @@ namespace Microsoft.Office.Interop.Outlook
 
     public string Name { get; }
 
+    private readonly System.Threading.Thread thread = System.Threading.Thread.CurrentThread;
+
     public void Execute(bool ShowProgress, MAPIFolder Folder, bool IncludeSubfolders, OlRuleExecuteOption RuleExecuteOption)
     {
+      // Outlook's objects serve Outlook's own thread only; a call from another thread fails.
+      if (System.Threading.Thread.CurrentThread != this.thread) throw new System.Runtime.InteropServices.COMException("Called from another thread", unchecked((int)0x8001010E));
       string line = "Rule '" + this.Name + "' executed on " + Folder.FolderPath + " (" + RuleExecuteOption + ")";
       lock (Rule.Executed)
       {

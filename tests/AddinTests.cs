@@ -170,6 +170,7 @@ namespace RunAnyRule.Tests
       {
         module.aTimer.Enabled = true;
         Assert.True(ticked.WaitOne(5000));
+        Application.DoEvents();
       };
       tick();
       tick();
@@ -248,6 +249,10 @@ namespace RunAnyRule.Tests
         roots[0].Nodes[0].Expand();
         Assert.Equal(new[] { "Projects" }, AddinTests.Texts(roots[0].Nodes[0].Nodes));
         Assert.True(roots[0].Nodes[0].Nodes[0].Checked);
+        roots[0].Nodes[0].Nodes[0].Checked = false;
+        roots[0].Nodes[0].Collapse();
+        roots[0].Nodes[0].Expand();
+        Assert.False(roots[0].Nodes[0].Nodes[0].Checked);
       }
     }
 
