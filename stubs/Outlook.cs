@@ -181,10 +181,7 @@ namespace Microsoft.Office.Interop.Outlook
       // Outlook's objects serve Outlook's own thread only; a call from another thread fails.
       if (System.Threading.Thread.CurrentThread != this.thread) throw new System.Runtime.InteropServices.COMException("Called from another thread", unchecked((int)0x8001010E));
       string line = "Rule '" + this.Name + "' executed on " + Folder.FolderPath + " (" + RuleExecuteOption + ")";
-      lock (Rule.Executed)
-      {
-        Rule.Executed.Add(line);
-      }
+      Rule.Executed.Add(line);
       Console.WriteLine(line);
     }
   }
