@@ -49,13 +49,13 @@ namespace RunAnyRule
     /// <summary>
     /// Only these default folders appear under each mailbox root; other top-level folders do not.
     /// </summary>
-    private readonly int[] FoldersToShow = new int[] {
-      (int)Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderInbox,
-      (int)Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderDrafts,
-      (int)Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderSentMail,
-      (int)Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderDeletedItems,
-      (int)Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderJunk,
-      (int)Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderOutbox
+    private readonly Microsoft.Office.Interop.Outlook.OlDefaultFolders[] FoldersToShow = new Microsoft.Office.Interop.Outlook.OlDefaultFolders[] {
+      Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderInbox,
+      Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderDrafts,
+      Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderSentMail,
+      Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderDeletedItems,
+      Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderJunk,
+      Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderOutbox
     };
 
     private Form3 parent_form = null;
@@ -160,12 +160,12 @@ namespace RunAnyRule
     private void PopulateTreeViewRoot(Microsoft.Office.Interop.Outlook.Store s, TreeNode parentNode)
     {
       if (s == null) return;
-      foreach (int iDefFolder in this.FoldersToShow)
+      foreach (Microsoft.Office.Interop.Outlook.OlDefaultFolders defFolder in this.FoldersToShow)
       {
         Microsoft.Office.Interop.Outlook.MAPIFolder fld = null;
         try
         {
-          fld = s.GetDefaultFolder((Microsoft.Office.Interop.Outlook.OlDefaultFolders)iDefFolder);
+          fld = s.GetDefaultFolder(defFolder);
         }
         catch { }
         if (fld == null) continue;
@@ -192,8 +192,7 @@ namespace RunAnyRule
       if (parentNode.Nodes.Count > 0 && parentNode.Nodes[0].Tag != null) return;
       parentNode.Nodes.Clear();
 
-      Microsoft.Office.Interop.Outlook.Folders childFolders = null;
-      childFolders = f.Folders;
+      Microsoft.Office.Interop.Outlook.Folders childFolders = f.Folders;
       if (childFolders.Count > 0)
       {
         foreach (Microsoft.Office.Interop.Outlook.MAPIFolder childFolder in childFolders)
