@@ -296,8 +296,7 @@ namespace RunAnyRule
             }
             catch
             {
-              string ffname = ff.Name;
-              if (blnShowProgress) System.Windows.Forms.MessageBox.Show("Rule '" + sMyRuleName + "' could not run on " + ffname + ".", "RunAnyRule");
+              if (blnShowProgress) System.Windows.Forms.MessageBox.Show("Rule '" + sMyRuleName + "' could not run on " + ff.Name + ".", "RunAnyRule");
             }
           }
         }
