@@ -3,12 +3,12 @@ using System.Windows.Forms;
 
 namespace RunAnyRule
 {
+  /// <summary>
+  /// Settings form, created once at startup; its values are kept under AddinModule.sSubKey. Each row of
+  /// the grid is one rule of the default store, its five cells the five fields of an entry of Rules.
+  /// </summary>
   public class Form1 : System.Windows.Forms.Form
   {
-    /// <summary>
-    /// Settings form, created once at startup; its values are kept under AddinModule.sSubKey. Each row of
-    /// the grid is one rule of the default store, its five cells the five fields of an entry of Rules.
-    /// </summary>
     private Microsoft.Office.Interop.Outlook.NameSpace oNS = null;
     internal System.Windows.Forms.DataGridView dataGridView1;
     private System.Windows.Forms.DataGridViewCheckBoxColumn ColumnRun;

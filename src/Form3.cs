@@ -4,12 +4,12 @@ using System.Windows.Forms;
 
 namespace RunAnyRule
 {
+  /// <summary>
+  /// The folders of one rule; sText is the rule's name. listBoxFolders shows their paths, and
+  /// folderTokens holds their "EntryID,StoreID" tokens in the same order.
+  /// </summary>
   public class Form3 : System.Windows.Forms.Form
   {
-    /// <summary>
-    /// The folders of one rule; sText is the rule's name. listBoxFolders shows their paths, and
-    /// folderTokens holds their "EntryID,StoreID" tokens in the same order.
-    /// </summary>
     internal string sText = string.Empty;
     private System.Collections.Generic.List<string> folderTokens = new System.Collections.Generic.List<string>();
     internal System.Windows.Forms.ListBox listBoxFolders;

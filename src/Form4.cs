@@ -4,6 +4,9 @@ using System.Runtime.InteropServices;
 
 namespace RunAnyRule
 {
+  /// <summary>
+  /// Folder picker for one rule of Form3; checkboxes start from the folders Form3 already lists.
+  /// </summary>
   public class Form4 : System.Windows.Forms.Form
   {
 #pragma warning disable IDE1006
@@ -34,9 +37,6 @@ namespace RunAnyRule
     [DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
     private static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, ref TVITEM lParam);
 
-    /// <summary>
-    /// Folder picker for one rule of Form3; checkboxes start from the folders Form3 already lists.
-    /// </summary>
     private Microsoft.Office.Interop.Outlook.Stores stores = null;
     internal System.Windows.Forms.TreeView treeView1;
     private System.Windows.Forms.Button buttonOK;
